@@ -1,0 +1,31 @@
+using System.Threading.Tasks;
+using Windows.Media.Capture;
+
+namespace TikOverlay.Stt.WinRt;
+
+/// <summary>
+/// Создаёт и инициализирует MediaCapture для audio-only захвата речи
+/// с указанного устройства (или с устройства по умолчанию).
+/// </summary>
+internal static class MediaCaptureFactory
+{
+    /// <summary>
+    /// A null or empty device id leaves AudioDeviceId unset, so the system default input is used.
+    /// Initialization failures propagate from InitializeAsync.
+    /// </summary>
+    public static async Task<MediaCapture> CreateAsync(string? audioDeviceId)
+    {
+        var settings = new MediaCaptureInitializationSettings
+        {
+            StreamingCaptureMode = StreamingCaptureMode.Audio,
+            MediaCategory        = MediaCategory.Speech,
+        };
+
+        if (!string.IsNullOrEmpty(audioDeviceId))
+            settings.AudioDeviceId = audioDeviceId;
+
+        var mc = new MediaCapture();
+        await mc.InitializeAsync(settings);
+        return mc;
+    }
+}

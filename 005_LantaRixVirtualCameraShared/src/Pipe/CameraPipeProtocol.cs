@@ -1,0 +1,1 @@
+namespace LantaRix.VirtualCamera.Shared.Pipe;
