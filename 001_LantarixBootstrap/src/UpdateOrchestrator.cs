@@ -351,5 +351,5 @@ public sealed class VelopackUpdateManagerWrapper : IUpdateManagerWrapper
     public Task DownloadUpdatesAsync(UpdateInfo updates, Action<int> progress, CancellationToken ct = default)
         => _mgr.DownloadUpdatesAsync(updates, progress, ct);
     public Task WaitExitThenApplyUpdatesAsync(UpdateInfo updates, bool silent, bool restart, string[] restartArgs)
-        => _mgr.WaitExitThenApplyUpdatesAsync(updates.TargetFullRelease, silent, restart, restartArgs);
+        => Task.Run(() => _mgr.WaitExitThenApplyUpdates(updates.TargetFullRelease, silent, restart, restartArgs));
 }

@@ -148,8 +148,9 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
                 try
                 {
                     await Task.Delay(backoff).ConfigureAwait(false);
-                    // The recognizer may be cleared by DisposeAsync during the delay.
-                    if (_recognizer == null) return;
+                    // The recognizer may be cleared by DisposeAsync, or the engine stopped by
+                    // StopAsync, during the delay.
+                    if (_recognizer == null || Volatile.Read(ref _userCancelInProgress) != 0) return;
                     await _recognizer.ContinuousRecognitionSession.StartAsync();
 
                     // If the recognizer is still Idle right after StartAsync,

@@ -48,6 +48,36 @@ internal static partial class BridgeAtomics
         }
     }
 
+    public static unsafe ulong ReadUInt64Acquire(byte* pointer, int length, int offset)
+    {
+        Validate(pointer, length, offset, sizeof(ulong));
+        return Volatile.Read(ref *(ulong*)(pointer + offset));
+    }
+
+    public static unsafe uint ReadUInt32Acquire(byte* pointer, int length, int offset)
+    {
+        Validate(pointer, length, offset, sizeof(uint));
+        return Volatile.Read(ref *(uint*)(pointer + offset));
+    }
+
+    public static unsafe void WriteUInt64Release(byte* pointer, int length, int offset, ulong value)
+    {
+        Validate(pointer, length, offset, sizeof(ulong));
+        Volatile.Write(ref *(ulong*)(pointer + offset), value);
+    }
+
+    public static unsafe void WriteUInt32Release(byte* pointer, int length, int offset, uint value)
+    {
+        Validate(pointer, length, offset, sizeof(uint));
+        Volatile.Write(ref *(uint*)(pointer + offset), value);
+    }
+
+    public static unsafe ulong ExchangeUInt64FullFence(byte* pointer, int length, int offset, ulong value)
+    {
+        Validate(pointer, length, offset, sizeof(ulong));
+        return Interlocked.Exchange(ref *(ulong*)(pointer + offset), value);
+    }
+
     private static unsafe void Validate(byte* pointer, int length, int offset, int size)
     {
         // offset > length - size avoids the overflow that offset + size could hit. Alignment is
