@@ -10,13 +10,14 @@ namespace Tests;
 
 public sealed class BootstrapTests : IDisposable
 {
-    private readonly string _dataHome = Directory.CreateTempSubdirectory().FullName;
+    private readonly string _dataHome = Path.Combine(Path.GetTempPath(), "bootstrap-" + Guid.NewGuid().ToString("N"));
     private readonly string _appDirectory;
     private readonly Recorder _sink = new();
 
     public BootstrapTests()
     {
-        // LocalApplicationData follows XDG_DATA_HOME here, so the app's data folder is private to the test.
+        // LocalApplicationData follows XDG_DATA_HOME here, so the app's data folder is private to the
+        // test; the folder does not exist yet, as on a first run.
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", _dataHome);
         _appDirectory = Path.Combine(_dataHome, "Lantarix");
         UpdateOrchestrator.InstalledLayoutOverride = () => true;
@@ -27,7 +28,10 @@ public sealed class BootstrapTests : IDisposable
         UpdateOrchestrator.InstalledLayoutOverride = null;
         Environment.SetEnvironmentVariable(UpdateOrchestrator.SkipEnvVar, null);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", null);
-        Directory.Delete(_dataHome, recursive: true);
+        if (Directory.Exists(_dataHome))
+        {
+            Directory.Delete(_dataHome, recursive: true);
+        }
     }
 
     private sealed class Recorder : IStatusSink

@@ -11,7 +11,7 @@ public static class SettingsReader
 
     /// <summary>The app's data folder; the settings, the failure marker and the log live here.</summary>
     public static string DataDirectory
-        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Lantarix");
+        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Lantarix");
 
     private static string SettingsPath => Path.Combine(DataDirectory, "settings.json");
 
