@@ -10,15 +10,19 @@ public sealed class Win32RegistryView : IRegistryView
     /// <summary>The key's default value, or "" when the key or the value is missing.</summary>
     public string ReadDefaultValue(string keyPath)
     {
-        using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-        using var key = baseKey.OpenSubKey(keyPath);
+        using var key = Open(keyPath);
         return key?.GetValue(null) as string ?? string.Empty;
     }
 
     public bool KeyExists(string keyPath)
     {
-        using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
-        using var key = baseKey.OpenSubKey(keyPath);
+        using var key = Open(keyPath);
         return key is not null;
+    }
+
+    private static RegistryKey? Open(string keyPath)
+    {
+        using var baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
+        return baseKey.OpenSubKey(keyPath);
     }
 }
