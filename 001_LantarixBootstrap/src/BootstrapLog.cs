@@ -14,7 +14,6 @@ public static class BootstrapLog
         {
             var line = $"{DateTimeOffset.UtcNow:O} WARN {code}"
                 + (exception is null ? "" : $" {exception.GetType().Name}: {exception.Message}");
-            Directory.CreateDirectory(SettingsReader.DataDirectory);
             File.AppendAllText(Path.Combine(SettingsReader.DataDirectory, "bootstrap.log"), line + Environment.NewLine);
         }
         catch

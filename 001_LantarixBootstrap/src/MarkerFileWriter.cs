@@ -25,7 +25,6 @@ public static class MarkerFileWriter
     {
         try
         {
-            Directory.CreateDirectory(SettingsReader.DataDirectory);
             File.WriteAllText(Path.Combine(SettingsReader.DataDirectory, FileName), JsonSerializer.Serialize(marker));
         }
         catch (Exception exception) when (exception is IOException or UnauthorizedAccessException)

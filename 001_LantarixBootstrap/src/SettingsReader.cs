@@ -9,9 +9,14 @@ public static class SettingsReader
 {
     private const string DefaultChannel = "stable";
 
-    /// <summary>The app's data folder; the settings, the failure marker and the log live here.</summary>
+    /// <summary>
+    /// The app's data folder, created where it is missing; the settings, the failure marker and
+    /// the log live here.
+    /// </summary>
     public static string DataDirectory
-        => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "Lantarix");
+        => Directory.CreateDirectory(Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+            "Lantarix")).FullName;
 
     private static string SettingsPath => Path.Combine(DataDirectory, "settings.json");
 
@@ -45,7 +50,6 @@ public static class SettingsReader
         }
 
         var installId = Guid.NewGuid().ToString();
-        Directory.CreateDirectory(DataDirectory);
         File.WriteAllText(SettingsPath, JsonSerializer.Serialize(settings with { InstallId = installId }));
         return installId;
     }
