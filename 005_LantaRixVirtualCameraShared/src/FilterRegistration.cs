@@ -19,7 +19,6 @@ public static class FilterRegistration
 
     public static FilterRegistrationState Read(IRegistryView registry)
     {
-        ArgumentNullException.ThrowIfNull(registry);
         string? dllPath = null;
         var complete = true;
         foreach (var clsid in CameraNames.Clsids)
@@ -41,7 +40,8 @@ public static class FilterRegistration
             complete &= registry.KeyExists(CategoryInstanceKey(VideoInputDeviceCategory, clsid));
         }
 
-        return new FilterRegistrationState(dllPath, complete && dllPath is not null);
+        // Every CLSID needs a value for the registration to be complete, so a complete one has a DllPath.
+        return new FilterRegistrationState(dllPath, complete);
     }
 
     /// <summary>
