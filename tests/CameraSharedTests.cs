@@ -82,7 +82,7 @@ public class CameraSharedTests
     }
 
     [Fact]
-    public void ResizeTransitionsRoundTripAndAHeaderWriteWipesThem()
+    public void ResizeTransitionsRoundTripAndAHeaderWriteKeepsThem()
     {
         var buffer = WrittenHeader();
         BridgeCodec.WriteResizeTransition(Transition, buffer.AsSpan(BridgeAbi.ResizeTransitionBase + BridgeAbi.ResizeTransitionBytes));
@@ -92,7 +92,7 @@ public class CameraSharedTests
         Assert.Equal(Transition, transitions[1]);
 
         BridgeCodec.WriteHeader(Header, buffer, publishMagic: true);
-        Assert.All(BridgeCodec.ReadResizeTransitions(buffer), transition => Assert.Equal(0UL, transition.PublicationSequence));
+        Assert.Equal(transitions, BridgeCodec.ReadResizeTransitions(buffer));
     }
 
     [Fact]
@@ -269,6 +269,8 @@ public class CameraSharedTests
     [InlineData("CN=CM-LorvaLio, O=LantaRix, C=DE", true)]
     [InlineData("CN=cm-lorvalio", false)]
     [InlineData("CN=Someone Else", false)]
+    [InlineData("CN=Someone Else, OU=CM-LorvaLio, O=CM-LorvaLio", false)]
+    [InlineData("CN=CM-LorvaLio Imitation", false)]
     public void TrustedSubjectNeedsThePinnedFragment(string subject, bool trusted)
         => Assert.Equal(trusted, AuthenticodeVerifier.IsTrustedSubject(subject));
 }

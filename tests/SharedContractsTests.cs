@@ -134,9 +134,12 @@ public class SharedContractsTests
     [Theory]
     [InlineData("balloon", true)]
     [InlineData("gta5", true)]
+    [InlineData("context", true)]
+    [InlineData("splash", true)]
+    [InlineData("wokracer", true)]
     [InlineData("Balloon", false)]
-    [InlineData("context", false)]
-    public void OnlyBalloonAndGta5AreKnownGames(string id, bool known)
+    [InlineData("chess", false)]
+    public void EveryDeclaredGameIsKnown(string id, bool known)
         => Assert.Equal(known, GameSessionProtocol.IsKnownGame(id));
 
     [Fact]

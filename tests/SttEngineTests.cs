@@ -26,11 +26,11 @@ public sealed class SttEngineTests : IAsyncDisposable
         Environment.SetEnvironmentVariable(LanguagesVariable, null);
     }
 
-    private async Task StartAsync(string language, string installed, string speech)
+    private async Task StartAsync(string language, string installed, string speech, string? micDeviceId = null)
     {
         Environment.SetEnvironmentVariable(LanguagesVariable, installed);
         Console.SetIn(new StringReader(speech));
-        _engine = new WinRtSpeechEngine(language, null, _statuses.Enqueue);
+        _engine = new WinRtSpeechEngine(language, micDeviceId, _statuses.Enqueue);
         _engine.OnPartial += _partials.Enqueue;
         _engine.OnFinal += (text, tag) => _finals.Enqueue((text, tag));
         await _engine.StartAsync(CancellationToken.None);
@@ -70,6 +70,20 @@ public sealed class SttEngineTests : IAsyncDisposable
             [
                 new EngineStatus(EngineState.Running, null),
                 new EngineStatus(EngineState.FallbackLanguage, $"Requested language '{requested}' not installed; using 'fr-FR'"),
+            ],
+            _statuses);
+    }
+
+    [Fact]
+    public async Task StartFailuresAreReportedAsFailed()
+    {
+        await StartAsync("en-US", "en-US", "", "usb-mic");
+        await StartAsync("en-US", ",", "");
+
+        Assert.Equal(
+            [
+                new EngineStatus(EngineState.Failed, "Audio capture device 'usb-mic' was not found."),
+                new EngineStatus(EngineState.Failed, "No speech recognition language is installed."),
             ],
             _statuses);
     }

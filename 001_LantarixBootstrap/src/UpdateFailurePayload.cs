@@ -6,7 +6,7 @@ namespace Lantarix.Bootstrap;
 public sealed record UpdateFailurePayload(
     string InstallId,
     string CurrentVersion,
-    string TargetVersion,
+    string? TargetVersion,
     string Channel,
     string ErrorCategory,
     string ErrorCode,

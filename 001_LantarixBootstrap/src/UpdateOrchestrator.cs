@@ -157,7 +157,7 @@ public static class UpdateOrchestrator
             {
             }
             // Not awaited, so a slow or failing report never delays launch.
-            _ = TryPostDiagnosticAsync("check_failed", ex, mgr, channel, ct);
+            _ = TryPostDiagnosticAsync("check_failed", ex, mgr, null, channel, ct);
             return OrchestratorOutcome.Launch;
         }
 
@@ -168,7 +168,7 @@ public static class UpdateOrchestrator
             return OrchestratorOutcome.Launch;
         }
 
-        // Captured once for the status text and for the failure marker.
+        // Captured once for the status text, the failure marker and the diagnostic report.
         var target = updates.TargetFullRelease.Version.ToString();
         splash.SetStatus(string.Format(Strings.SplashDownloading, target));
         splash.SetProgress(0);
@@ -230,7 +230,7 @@ public static class UpdateOrchestrator
                 Message: lastError.Message,
                 TimestampUtc: DateTimeOffset.UtcNow));
 
-            _ = TryPostDiagnosticAsync("download_failed", lastError, mgr, channel, ct);
+            _ = TryPostDiagnosticAsync("download_failed", lastError, mgr, target, channel, ct);
 
             // Unlike the other failure delays this one is not guarded, so cancellation here
             // propagates to the caller.
@@ -266,7 +266,7 @@ public static class UpdateOrchestrator
                 Message: ex.Message,
                 TimestampUtc: DateTimeOffset.UtcNow));
 
-            _ = TryPostDiagnosticAsync("apply_failed", ex, mgr, channel, ct);
+            _ = TryPostDiagnosticAsync("apply_failed", ex, mgr, target, channel, ct);
 
             splash.SetStatus(Strings.SplashUpdateUnavailable);
             try
@@ -289,6 +289,7 @@ public static class UpdateOrchestrator
         string category,
         Exception ex,
         IUpdateManagerWrapper mgr,
+        string? targetVersion,
         string channel,
         CancellationToken ct)
     {
@@ -301,7 +302,7 @@ public static class UpdateOrchestrator
                 var payload = new UpdateFailurePayload(
                     InstallId: SettingsReader.ReadInstallId(),
                     CurrentVersion: mgr.CurrentVersion,
-                    TargetVersion: null!,
+                    TargetVersion: targetVersion,
                     Channel: channel,
                     ErrorCategory: category,
                     ErrorCode: ex.GetType().Name,

@@ -11,7 +11,7 @@ internal static class MediaCaptureFactory
 {
     /// <summary>
     /// A null or empty device id leaves AudioDeviceId unset, so the system default input is used.
-    /// Initialization failures propagate from InitializeAsync.
+    /// Initialization failures propagate from InitializeAsync, after the capture is disposed.
     /// </summary>
     public static async Task<MediaCapture> CreateAsync(string? audioDeviceId)
     {
@@ -25,7 +25,15 @@ internal static class MediaCaptureFactory
             settings.AudioDeviceId = audioDeviceId;
 
         var mc = new MediaCapture();
-        await mc.InitializeAsync(settings);
+        try
+        {
+            await mc.InitializeAsync(settings);
+        }
+        catch
+        {
+            mc.Dispose();
+            throw;
+        }
         return mc;
     }
 }

@@ -61,7 +61,7 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
             try
             {
                 // UnauthorizedAccessException reports PermissionDenied; every other capture
-                // failure returns silently with no status published.
+                // failure reports Failed with its message.
                 _audioCapture = await MediaCaptureFactory.CreateAsync(_micDeviceId);
             }
             catch (UnauthorizedAccessException ex)
@@ -69,8 +69,9 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
                 _publishStatus?.Invoke(new EngineStatus(EngineState.PermissionDenied, ex.Message));
                 return;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _publishStatus?.Invoke(new EngineStatus(EngineState.Failed, ex.Message));
                 return;
             }
 
@@ -95,7 +96,8 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
             var compile = await _recognizer.CompileConstraintsAsync();
             if (compile.Status != SpeechRecognitionResultStatus.Success)
             {
-                // Returns without publishing any status, so the UI keeps its previous state.
+                _publishStatus?.Invoke(new EngineStatus(EngineState.Failed,
+                    $"Dictation constraint compilation failed: {compile.Status}"));
                 return;
             }
 
@@ -168,9 +170,10 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
                     }
                     catch { /* recognizer may be disposed mid-completion; non-fatal */ }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    // Restart failed; non-fatal.
+                    // No Completed event follows a failed restart, so recognition has stopped.
+                    _publishStatus?.Invoke(new EngineStatus(EngineState.Failed, ex.Message));
                 }
             };
 
@@ -192,9 +195,10 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
             // Speech privacy policy not accepted.
             _publishStatus?.Invoke(new EngineStatus(EngineState.SpeechPrivacyNotAccepted, null));
         }
-        catch (Exception)
+        catch (Exception ex)
         {
-            // Other start failures are swallowed.
+            // Any other start failure leaves nothing running.
+            _publishStatus?.Invoke(new EngineStatus(EngineState.Failed, ex.Message));
         }
     }
 

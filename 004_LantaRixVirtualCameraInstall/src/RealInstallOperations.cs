@@ -241,10 +241,8 @@ public sealed class RealInstallOperations : IInstallOperations
         foreach (var subDirectory in Directory.EnumerateDirectories(path))
         {
             // Attribute reads happen inside the child's own guard, not here.
-            if (firstFailure is null)
-            {
-                firstFailure = DeleteDirectory(subDirectory);
-            }
+            var failure = DeleteDirectory(subDirectory);
+            firstFailure ??= failure;
         }
 
         try
@@ -293,7 +291,8 @@ public sealed class RealInstallOperations : IInstallOperations
                 UseShellExecute = false,
                 CreateNoWindow = true,
                 WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden,
-                ArgumentList = { "/c", $"ping -n 3 127.0.0.1 >nul & rmdir /s /q \"{dir}\"" },
+                // cmd reads its own command line, not C-runtime escapes, so the line is passed as is.
+                Arguments = $"/c ping -n 3 127.0.0.1 >nul & rmdir /s /q \"{dir}\"",
             });
         }
         catch (Exception exception) when (exception is System.ComponentModel.Win32Exception or InvalidOperationException)

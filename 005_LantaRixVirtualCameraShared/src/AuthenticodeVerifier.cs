@@ -73,11 +73,15 @@ public static class AuthenticodeVerifier
     }
 
     /// <summary>
-    /// This is an ordinal, case-sensitive substring match anywhere in the distinguished name, not a
-    /// match on one named attribute.
+    /// True when a common name (CN) of the distinguished name equals the pinned publisher name,
+    /// ordinal and case-sensitive; the name anywhere else in the subject does not count. A subject
+    /// that does not parse throws CryptographicException.
     /// </summary>
     public static bool IsTrustedSubject(string subjectDistinguishedName)
-        => subjectDistinguishedName.Contains(TrustedPublisherSubjectFragment, StringComparison.Ordinal);
+        => new X500DistinguishedName(subjectDistinguishedName).EnumerateRelativeDistinguishedNames().Any(name =>
+            !name.HasMultipleElements
+            && name.GetSingleElementType().Value == "2.5.4.3"
+            && name.GetSingleElementValue() == TrustedPublisherSubjectFragment);
 
     private static bool SignatureIsTrustedByWinVerifyTrust(string path)
     {
@@ -124,7 +128,9 @@ public static class AuthenticodeVerifier
         }
         finally
         {
-            // Free this only after the close call, because both calls read pFile.
+            // Free this only after the close call, because both calls read pFile. The path string
+            // that StructureToPtr copied into unmanaged memory is released first.
+            Marshal.DestroyStructure<WINTRUST_FILE_INFO>(fileInfoPtr);
             Marshal.FreeHGlobal(fileInfoPtr);
         }
     }

@@ -175,20 +175,20 @@ internal static class BridgeCodec
     }
 
     /// <summary>
-    /// Clears bytes 0..172 and 188..512 but never touches 172..188, where the consumer fields live.
-    /// That gap is what lets WriteHeaderPreservingConsumerState keep the consumer's values. The
-    /// clear also zeroes the magic at offset 0, so the header is unrecognised until PublishMagic
-    /// runs.
+    /// Clears bytes 0..172, 188..256 and 352..512 but never touches 172..188, where the consumer
+    /// fields live, nor the resize records at 256..352. The first gap is what lets
+    /// WriteHeaderPreservingConsumerState keep the consumer's values. The clear also zeroes the
+    /// magic at offset 0, so the header is unrecognised until PublishMagic runs.
     /// </summary>
     private static void WriteProducerFields(
         BridgeHeaderV2 value,
         Span<byte> destination)
     {
-        // Zeroing the reserved tail up to 512 keeps the unused bytes at zero. This covers
-        // 256..352, which ReadResizeTransitions reads as resize records, so a header write also
-        // wipes any resize records stored there.
+        // Zeroing the reserved areas up to 512 keeps the unused bytes at zero. The resize records
+        // at 256..352, which ReadResizeTransitions reads, are skipped, so a header write keeps them.
         destination[..172].Clear();
-        destination[188..512].Clear();
+        destination[188..256].Clear();
+        destination[352..512].Clear();
 
         BinaryPrimitives.WriteUInt16LittleEndian(destination[4..],
             2);

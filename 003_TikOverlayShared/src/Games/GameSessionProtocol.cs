@@ -18,9 +18,9 @@ public static class GameSessionProtocol
     public const string Gta5 = "gta5";
 
     /// <summary>
-    /// Only Balloon and Gta5 count as known, so IsKnownGame rejects the other declared ids.
+    /// Every declared game id, so IsKnownGame accepts each of them and rejects any other.
     /// </summary>
-    public static readonly IReadOnlyList<string> KnownGames = [Balloon, Gta5];
+    public static readonly IReadOnlyList<string> KnownGames = [Balloon, WokRacer, ConText, Splash, Gta5];
 
     /// <summary>
     /// Ordinal, case-sensitive match, so "Balloon" is not known.
