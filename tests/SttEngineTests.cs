@@ -5,7 +5,7 @@ using TikOverlay.Stt.WinRt;
 namespace Tests;
 
 /// <summary>Runs the engine on the Windows speech stand-in: installed languages from the environment, speech from Console.In.</summary>
-public sealed class SttEngineTests : IAsyncDisposable
+public sealed class SttEngineTests : IAsyncLifetime
 {
     private const string LanguagesVariable = "WINDOWS_SPEECH_LANGUAGES";
     private readonly TextReader _stdin = Console.In;
@@ -14,7 +14,9 @@ public sealed class SttEngineTests : IAsyncDisposable
     private readonly ConcurrentQueue<EngineStatus> _statuses = new();
     private WinRtSpeechEngine? _engine;
 
-    public async ValueTask DisposeAsync()
+    public Task InitializeAsync() => Task.CompletedTask;
+
+    public async Task DisposeAsync()
     {
         if (_engine is not null)
         {
