@@ -34,7 +34,7 @@ public static class UninstallOrchestrator
     /// removal left something behind, or <c>(Usage, reason)</c> on an unsafe
     /// <paramref name="localAppDataPath"/>.
     /// </returns>
-    public static (InstallExitCode exit_code, string error_message) Run(
+    public static (InstallExitCode Code, string Reason) Run(
         IInstallOperations ops,
         string programFiles,
         string? localAppDataPath,
