@@ -2,14 +2,14 @@ using System.Text.RegularExpressions;
 
 namespace LantaRix.VirtualCamera.Install;
 
-/// <summary>The helper's validated command line: {@code --install <dll> <version>
-/// [--allow-unsigned]}.</summary>
+/// <summary>The helper's validated command line: <c>--install &lt;dll&gt; &lt;version&gt;
+/// [--allow-unsigned]</c>.</summary>
 public sealed record InstallArguments(string SourceDll, string Version, bool AllowUnsigned)
 {
     // Lexical backstop: letters, digits, dots and dashes only.
     private static readonly Regex VersionPattern = new(@"^[0-9A-Za-z.\-]+$", RegexOptions.Compiled);
 
-    /// <summary>Parses {@code --install &lt;dll&gt; &lt;version&gt; [--allow-unsigned]}; returns null on
+    /// <summary>Parses <c>--install &lt;dll&gt; &lt;version&gt; [--allow-unsigned]</c>; returns null on
     /// any malformed/unsafe input (unsafe versions cannot form the per-version path).</summary>
     public static InstallArguments? Parse(string[] args)
     {

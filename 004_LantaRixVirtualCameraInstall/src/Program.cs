@@ -13,8 +13,8 @@ namespace LantaRix.VirtualCamera.Install;
 /// </code>
 ///
 /// Installs a verified filter DLL into the per-version camera directory
-/// {@code %ProgramFiles%\LantaRix\Camera\&lt;version&gt;\}, registers it in-process by calling its
-/// own {@code DllRegisterServer} export (the same call regsvr32 makes), and verifies the
+/// <c>%ProgramFiles%\LantaRix\Camera\&lt;version&gt;\</c>, registers it in-process by calling its
+/// own <c>DllRegisterServer</c> export (the same call regsvr32 makes), and verifies the
 /// registration before cleaning up stale version directories. Registration deliberately happens
 /// <em>after</em> every fallible step (signature, copy, version path). Must run in a 64-bit process.
 /// </summary>

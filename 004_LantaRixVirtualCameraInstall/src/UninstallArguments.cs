@@ -1,7 +1,7 @@
 namespace LantaRix.VirtualCamera.Install;
 
-/// <summary>The uninstall helper's validated command line: {@code --uninstall
-/// [--local-app-data &lt;path&gt;] [--self-delete]}. The per-user runtime directory is an
+/// <summary>The uninstall helper's validated command line: <c>--uninstall
+/// [--local-app-data &lt;path&gt;] [--self-delete]</c>. The per-user runtime directory is an
 /// operator/environment-supplied input.</summary>
 public sealed record UninstallArguments(string? LocalAppDataPath, bool SelfDelete)
 {
