@@ -8,7 +8,7 @@ public static class InstallPlan
 {
     private const string CompanyDirectoryName = "LantaRix";
     private const string ComponentDirectoryName = "Camera";
-    private const string FilterDllFileName = "LantaRix.VirtualCamera.dll";
+    internal const string FilterDllFileName = "LantaRix.VirtualCamera.dll";
 
     // Dotted numeric segments + optional pre-release tail.
     private static readonly Regex VersionDirectoryLeafPattern = new(@"^[0-9]+(\.[0-9]+)*(-[0-9A-Za-z.\-]+)?$", RegexOptions.Compiled);

@@ -119,7 +119,7 @@ public sealed class RealInstallOperations : IInstallOperations
         {
             foreach (var versionDir in Directory.EnumerateDirectories(cameraRoot))
             {
-                var candidate = Path.Combine(versionDir, "LantaRix.VirtualCamera.dll");
+                var candidate = Path.Combine(versionDir, InstallPlan.FilterDllFileName);
                 if (File.Exists(candidate))
                 {
                     candidates.Add(candidate);
@@ -161,7 +161,7 @@ public sealed class RealInstallOperations : IInstallOperations
             DeleteKeyBestEffort(key64, $"SOFTWARE\\Classes\\CLSID\\{clsid:B}");
             // Both category instance keys are deleted for each CLSID; a missing key is not an
             // error.
-            DeleteKeyBestEffort(key64, FilterRegistration.CategoryInstanceKey("{860BB310-5D01-11D0-BD3B-00A0C911CE86}", clsid));
+            DeleteKeyBestEffort(key64, FilterRegistration.CategoryInstanceKey(FilterRegistration.VideoInputDeviceCategory, clsid));
             DeleteKeyBestEffort(key64, FilterRegistration.CategoryInstanceKey("{33D9A762-90C8-11D0-BD43-00A0C911CE86}", clsid));
         }
     }

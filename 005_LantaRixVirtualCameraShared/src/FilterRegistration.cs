@@ -12,7 +12,7 @@ public sealed record FilterRegistrationState(string? DllPath, bool IsComplete);
 /// </summary>
 public static class FilterRegistration
 {
-    private const string VideoInputDeviceCategory = "{860BB310-5D01-11D0-BD3B-00A0C911CE86}";
+    public const string VideoInputDeviceCategory = "{860BB310-5D01-11D0-BD3B-00A0C911CE86}";
 
     public static string CategoryInstanceKey(string categoryClsid, Guid clsid)
         => $"SOFTWARE\\Classes\\CLSID\\{categoryClsid}\\Instance\\{clsid:B}";
