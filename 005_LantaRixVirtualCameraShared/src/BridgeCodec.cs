@@ -13,7 +13,7 @@ internal static class BridgeCodec
         ArgumentNullException.ThrowIfNull(value);
 
         // Records are 32 bytes. Longer spans are allowed, and only the first 32 bytes are written.
-        Require(destination, 32);
+        Require(destination, BridgeAbi.ResizeTransitionBytes);
 
         BinaryPrimitives.WriteUInt64LittleEndian(
             destination,
@@ -51,7 +51,7 @@ internal static class BridgeCodec
     public static ResizeTransitionRecordV1 ReadResizeTransition(
         ReadOnlySpan<byte> source)
     {
-        Require(source, 32);
+        Require(source, BridgeAbi.ResizeTransitionBytes);
 
         return new ResizeTransitionRecordV1(
             BinaryPrimitives.ReadUInt64LittleEndian(source),
@@ -107,16 +107,16 @@ internal static class BridgeCodec
     {
         Require(
             header,
-            512);
+            BridgeAbi.HeaderBytes);
 
         ResizeTransitionRecordV1[] transitions =
-            new ResizeTransitionRecordV1[3];
+            new ResizeTransitionRecordV1[BridgeAbi.ResizeTransitionCount];
 
         for (int index = 0; index < transitions.Length; index++)
         {
             // Three 32-byte records sit at offsets 256, 288 and 320, ending at 352, well inside
             // the 512-byte header.
-            int offset = 256 + index * 32;
+            int offset = BridgeAbi.ResizeTransitionBase + index * BridgeAbi.ResizeTransitionBytes;
             transitions[index] = ReadResizeTransition(header[offset..]);
         }
 
@@ -129,20 +129,20 @@ internal static class BridgeCodec
         bool publishMagic)
     {
         ArgumentNullException.ThrowIfNull(value);
-        Require(destination, 512);
+        Require(destination, BridgeAbi.HeaderBytes);
         // Validation runs before any byte is written, so an invalid value leaves destination
         // unchanged.
         Validate(value);
 
         WriteProducerFields(value, destination);
         BinaryPrimitives.WriteUInt32LittleEndian(
-            destination[172..], value.ConsumerFps);
+            destination[BridgeAbi.ConsumerFpsOffset..], value.ConsumerFps);
         BinaryPrimitives.WriteUInt32LittleEndian(
-            destination[176..], value.ConsumerActive);
+            destination[BridgeAbi.ConsumerActiveOffset..], value.ConsumerActive);
         BinaryPrimitives.WriteUInt32LittleEndian(
-            destination[180..], value.ConsumerWidth);
+            destination[BridgeAbi.ConsumerWidthOffset..], value.ConsumerWidth);
         BinaryPrimitives.WriteUInt32LittleEndian(
-            destination[184..], value.ConsumerHeight);
+            destination[BridgeAbi.ConsumerHeightOffset..], value.ConsumerHeight);
         // The magic is written after every other field. With publishMagic false it stays zero from
         // the clear, and ReadHeader rejects the header.
         PublishMagic(destination, publishMagic);
@@ -154,7 +154,7 @@ internal static class BridgeCodec
         bool publishMagic)
     {
         ArgumentNullException.ThrowIfNull(value);
-        Require(destination, 512);
+        Require(destination, BridgeAbi.HeaderBytes);
         Validate(value);
 
         // Consumer fields at 172..188 are left as they are in destination. This differs from
@@ -170,7 +170,7 @@ internal static class BridgeCodec
         if (publishMagic)
         {
             BinaryPrimitives.WriteUInt32LittleEndian(destination,
-                1129730124u);
+                BridgeAbi.Magic);
         }
     }
 
@@ -186,44 +186,44 @@ internal static class BridgeCodec
     {
         // Zeroing the reserved areas up to 512 keeps the unused bytes at zero. The resize records
         // at 256..352, which ReadResizeTransitions reads, are skipped, so a header write keeps them.
-        destination[..172].Clear();
-        destination[188..256].Clear();
-        destination[352..512].Clear();
+        destination[..BridgeAbi.ConsumerFpsOffset].Clear();
+        destination[BridgeAbi.ReservedAfterConsumerStateOffset..BridgeAbi.ResizeTransitionBase].Clear();
+        destination[BridgeAbi.ReservedAfterTransitionsOffset..BridgeAbi.HeaderBytes].Clear();
 
         BinaryPrimitives.WriteUInt16LittleEndian(destination[4..],
-            2);
+            BridgeAbi.Version);
         BinaryPrimitives.WriteUInt16LittleEndian(destination[6..],
-            512);
+            BridgeAbi.HeaderBytes);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[8..],
-            201359232u);
+            BridgeAbi.MappingBytes);
         BinaryPrimitives.WriteInt32LittleEndian(destination[12..],
             value.SlotIndex);
         // The fields from 16 to 44 are fixed constants. The producer's values are ignored for
         // them, and ReadHeader does not read them back.
-        BinaryPrimitives.WriteUInt32LittleEndian(destination[16..], 3);
+        BinaryPrimitives.WriteUInt32LittleEndian(destination[16..], BridgeAbi.VideoBufferCount);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[20..],
-            16777216u);
+            BridgeAbi.MaxVideoPixels);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[24..],
-            16u);
+            BridgeAbi.AudioUnitCount);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[28..],
-            480u);
+            BridgeAbi.AudioFramesPerUnit);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[32..],
-            2u);
+            BridgeAbi.AudioChannels);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[36..],
-            48000u);
+            BridgeAbi.AudioSampleRate);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[40..],
-            16u);
+            BridgeAbi.AudioBitsPerSample);
         BinaryPrimitives.WriteUInt32LittleEndian(destination[44..],
             1u);
-        BinaryPrimitives.WriteUInt32LittleEndian(destination[48..],
+        BinaryPrimitives.WriteUInt32LittleEndian(destination[BridgeAbi.WidthOffset..],
             checked((uint)value.Width));
-        BinaryPrimitives.WriteUInt32LittleEndian(destination[52..],
+        BinaryPrimitives.WriteUInt32LittleEndian(destination[BridgeAbi.HeightOffset..],
             checked((uint)value.Height));
-        BinaryPrimitives.WriteUInt32LittleEndian(destination[56..],
+        BinaryPrimitives.WriteUInt32LittleEndian(destination[BridgeAbi.StrideOffset..],
             checked((uint)value.Stride));
-        BinaryPrimitives.WriteUInt32LittleEndian(destination[60..],
+        BinaryPrimitives.WriteUInt32LittleEndian(destination[BridgeAbi.FpsOffset..],
             checked((uint)value.FramesPerSecond));
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[64..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.ResolutionGenerationOffset..],
             value.ResolutionGeneration);
         BinaryPrimitives.WriteInt64LittleEndian(destination[72..],
             value.QpcFrequency);
@@ -231,50 +231,43 @@ internal static class BridgeCodec
             value.EpochQpc);
         BinaryPrimitives.WriteInt64LittleEndian(destination[88..],
             value.EpochUnixMilliseconds);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[96..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.VideoPublicationWordOffset..],
             value.VideoPublicationWord);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[104..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.AudioWriteFrameOffset..],
             value.AudioWriteFrame);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[112..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.AudioFloorFrameOffset..],
             value.AudioFloorFrame);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[120..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.AudioReadFrameOffset..],
             value.AudioReadFrame);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[128..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.SourceDropCountOffset..],
             value.SourceDropCount);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[136..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.ProducerOverrunCountOffset..],
             value.ProducerOverrunCount);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[144..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.TornReadCountOffset..],
             value.TornReadCount);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[152..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.FilterUnderrunCountOffset..],
             value.FilterUnderrunCount);
-        BinaryPrimitives.WriteUInt64LittleEndian(destination[160..],
+        BinaryPrimitives.WriteUInt64LittleEndian(destination[BridgeAbi.ProducerHeartbeatQpcOffset..],
             value.ProducerHeartbeatQpc);
-        BinaryPrimitives.WriteUInt32LittleEndian(destination[168..],
+        BinaryPrimitives.WriteUInt32LittleEndian(destination[BridgeAbi.ProducerActiveOffset..],
             value.ProducerActive);
     }
 
     public static BridgeHeaderV2 ReadHeader(ReadOnlySpan<byte> source)
     {
-        Require(source, 512);
+        Require(source, BridgeAbi.HeaderBytes);
 
-        bool recognized = false;
-
-        // All four fixed fields (magic, version 2, size 512, and the constant at offset 8) must
+        // All four fixed fields (magic, version 2, size 512, and the mapping size at offset 8) must
         // match exactly, or the header is rejected before any other field is read.
-        if (
+        if (!(
             BinaryPrimitives.ReadUInt32LittleEndian(source)
-                == 1129730124u
+                == BridgeAbi.Magic
             && BinaryPrimitives.ReadUInt16LittleEndian(source[4..])
-                == 2
+                == BridgeAbi.Version
             && BinaryPrimitives.ReadUInt16LittleEndian(source[6..])
-                == 512
+                == BridgeAbi.HeaderBytes
             && BinaryPrimitives.ReadUInt32LittleEndian(source[8..])
-                == 201359232u)
-        {
-            recognized = true;
-        }
-
-        if (!recognized)
+                == BridgeAbi.MappingBytes))
         {
             throw new InvalidDataException("Unknown bridge header.");
         }
@@ -283,28 +276,28 @@ internal static class BridgeCodec
         // exceeds int.MaxValue. Validate only runs after all fields are read.
         BridgeHeaderV2 header = new(
             BinaryPrimitives.ReadInt32LittleEndian(source[12..]),
-            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[48..])),
-            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[52..])),
-            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[56..])),
-            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[60..])),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[64..]),
+            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.WidthOffset..])),
+            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.HeightOffset..])),
+            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.StrideOffset..])),
+            checked((int)BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.FpsOffset..])),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.ResolutionGenerationOffset..]),
             BinaryPrimitives.ReadInt64LittleEndian(source[72..]),
             BinaryPrimitives.ReadInt64LittleEndian(source[80..]),
             BinaryPrimitives.ReadInt64LittleEndian(source[88..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[96..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[104..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[112..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[120..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[128..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[136..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[144..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[152..]),
-            BinaryPrimitives.ReadUInt64LittleEndian(source[160..]),
-            BinaryPrimitives.ReadUInt32LittleEndian(source[168..]),
-            BinaryPrimitives.ReadUInt32LittleEndian(source[172..]),
-            BinaryPrimitives.ReadUInt32LittleEndian(source[176..]),
-            BinaryPrimitives.ReadUInt32LittleEndian(source[180..]),
-            BinaryPrimitives.ReadUInt32LittleEndian(source[184..]));
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.VideoPublicationWordOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.AudioWriteFrameOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.AudioFloorFrameOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.AudioReadFrameOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.SourceDropCountOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.ProducerOverrunCountOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.TornReadCountOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.FilterUnderrunCountOffset..]),
+            BinaryPrimitives.ReadUInt64LittleEndian(source[BridgeAbi.ProducerHeartbeatQpcOffset..]),
+            BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.ProducerActiveOffset..]),
+            BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.ConsumerFpsOffset..]),
+            BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.ConsumerActiveOffset..]),
+            BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.ConsumerWidthOffset..]),
+            BinaryPrimitives.ReadUInt32LittleEndian(source[BridgeAbi.ConsumerHeightOffset..]));
         Validate(header);
 
         return header;
@@ -318,10 +311,10 @@ internal static class BridgeCodec
 
         Require(
             destination,
-            128);
+            BridgeAbi.VideoHeaderBytes);
 
         // The fields end at offset 120. The clear leaves bytes 120..128 as zero.
-        destination[..128]
+        destination[..BridgeAbi.VideoHeaderBytes]
             .Clear();
         BinaryPrimitives.WriteUInt64LittleEndian(
             destination, value.BufferGeneration);
@@ -370,7 +363,7 @@ internal static class BridgeCodec
     {
         Require(
             source,
-            128);
+            BridgeAbi.VideoHeaderBytes);
 
         // The enum and flag fields are cast without range checks, so unknown values pass through
         // unchanged.
@@ -409,10 +402,10 @@ internal static class BridgeCodec
 
         Require(
             destination,
-            64);
+            BridgeAbi.AudioHeaderBytes);
 
         // The fields end at offset 48. Bytes 48..64 stay zero.
-        destination[..64].Clear();
+        destination[..BridgeAbi.AudioHeaderBytes].Clear();
         BinaryPrimitives.WriteUInt64LittleEndian(
             destination, value.UnitGeneration);
         BinaryPrimitives.WriteUInt64LittleEndian(
@@ -438,7 +431,7 @@ internal static class BridgeCodec
     {
         Require(
             source,
-            64);
+            BridgeAbi.AudioHeaderBytes);
 
         return new AudioUnitHeaderV1(
             BinaryPrimitives.ReadUInt64LittleEndian(source),
@@ -461,10 +454,10 @@ internal static class BridgeCodec
     {
         bool invalid =
             value.SlotIndex is < 0 or >= 3
-            || value.Width is < 16
-                or > 4096
-            || value.Height is < 16
-                or > 4096
+            || value.Width is < BridgeAbi.MinCanvasPx
+                or > BridgeAbi.MaxCanvasPx
+            || value.Height is < BridgeAbi.MinCanvasPx
+                or > BridgeAbi.MaxCanvasPx
             || value.Stride != checked(value.Width * 4)
             || value.FramesPerSecond is not
                 (30 or 60)
