@@ -1,8 +1,3 @@
-using System.Text.Json;
-using LantaRix.VirtualCamera.Shared.Pipe;
-using LantaRixServer.Shared;
-using Microsoft.Win32;
-
 namespace LantaRix.VirtualCamera.Shared;
 
 /// <summary>
