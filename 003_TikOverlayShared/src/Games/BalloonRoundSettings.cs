@@ -1,5 +1,3 @@
-using System.Runtime.CompilerServices;
-
 namespace TikOverlay.Shared.Games;
 
 /// <summary>
@@ -27,8 +25,7 @@ public sealed record BalloonRoundSettings
     /// </summary>
     public bool IsValid()
     {
-        int clicks = ClicksPerBalloon;
-        return clicks >= 1 && clicks <= 5
+        return ClicksPerBalloon >= 1 && ClicksPerBalloon <= 5
             && double.IsFinite(MinimumHeight)
             && double.IsFinite(MaximumHeight)
             && MinimumHeight >= MinimumSupportedHeight

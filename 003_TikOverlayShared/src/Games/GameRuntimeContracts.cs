@@ -23,7 +23,7 @@ public sealed record GameLeaseClaims
     /// omits it.
     /// </summary>
     [JsonPropertyName("aud")]
-    public string Audience { get; init; } = "lantarix-game-runtime";
+    public string Audience { get; init; } = GameSessionProtocol.Audience;
     public Guid UserId { get; init; }
     public string GameId { get; init; } = "";
     public Guid SessionId { get; init; }
