@@ -324,7 +324,7 @@ public sealed class VelopackUpdateManagerFactory : IUpdateManagerFactory
 {
     public IUpdateManagerWrapper Create(string feedUrl, string channel)
     {
-        var options = new Velopack.UpdateOptions
+        var options = new UpdateOptions
         {
             ExplicitChannel = channel,
             AllowVersionDowngrade = true,
