@@ -159,10 +159,9 @@ public class WinRtSpeechEngine : ISttEngine, IAsyncDisposable
                     // surface the zombie state via the status hook.
                     try
                     {
-                        var postState = _recognizer.State;
                         // Idle right after a successful start means the session is not listening;
                         // this is only reported, not retried.
-                        if (postState == SpeechRecognizerState.Idle)
+                        if (_recognizer.State == SpeechRecognizerState.Idle)
                         {
                             _publishStatus?.Invoke(new EngineStatus(EngineState.Failed,
                                 "Recognizer zombie after restart"));
