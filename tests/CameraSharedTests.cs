@@ -259,7 +259,7 @@ public class CameraSharedTests
         Assert.False(FilterRegistration.IsRegisteredAt(FilterRegistration.Read(split), dll));
 
         var noCategory = RegisteredAt(dll);
-        noCategory.Keys.Remove(FilterRegistration.CategoryInstanceKey("{860BB310-5D01-11D0-BD3B-00A0C911CE86}", CameraNames.Clsids[0]));
+        noCategory.Keys.Remove(FilterRegistration.CategoryInstanceKey(FilterRegistration.VideoInputDeviceCategory, CameraNames.Clsids[0]));
         Assert.Equal(new FilterRegistrationState(dll, false), FilterRegistration.Read(noCategory));
 
         Assert.Equal(new FilterRegistrationState(null, false), FilterRegistration.Read(new RegistryStub()));
